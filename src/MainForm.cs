@@ -42,6 +42,95 @@ namespace LS_Configurator
 
         #region Event Handlers
 
+        private void Connect_Click(object sender, EventArgs e)
+        {
+            if (dut.IsPortOpen)
+            {
+                Disconnect();
+                return;
+            }
+            try
+            {
+                dut.OpenDevice(19200, "Silicon Labs CP210x USB to UART Bridge", "USB-SERIAL CH340");
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(this, ex.Message);
+                return;
+            }
+            ReadSettings();
+        }
+
+        private void Clear_Click(object sender, EventArgs e)
+        {
+            using (ClearForm dialog = new ClearForm())
+            {
+                if (dialog.ShowDialog(this) != DialogResult.OK)
+                    return;
+                try
+                {
+                    Send(DutData.CommandsCode.RESET_SETTINGS, Convert.ToByte(dialog.ClearSet), Convert.ToByte(dialog.ClearTar));
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show(this, ex.Message);
+                }
+            }
+            ReadSettings();
+        }
+
+        /// <summary>
+        /// Sends the edited row to the sensor; a refused value, or one that does not convert, is
+        /// reported and the table is read again, so that it shows what the sensor holds.
+        /// </summary>
+        private void Settings_SettingsFieldChange(object sender, PropertyValueChangedEventArgs e)
+        {
+            try
+            {
+                switch ((Dut_Settings.SettingsFields)sender)
+                {
+                    case Dut_Settings.SettingsFields.Address:
+                        Send(DutData.CommandsCode.SET_ADDRESS, settings.Address);
+                        break;
+                    case Dut_Settings.SettingsFields.Filtration:
+                        Send(DutData.CommandsCode.SET_FILTER, settings.Filter);
+                        break;
+                    case Dut_Settings.SettingsFields.Extra:
+                        Send(DutData.CommandsCode.SET_EXTRA, Convert.ToByte(settings.SimpleTar));
+                        break;
+                    case Dut_Settings.SettingsFields.Min:
+                        Send(DutData.CommandsCode.SET_N_BORDER, (byte)DutData.BorderId.MIN, settings.Nmin);
+                        break;
+                    case Dut_Settings.SettingsFields.Max:
+                        Send(DutData.CommandsCode.SET_N_BORDER, (byte)DutData.BorderId.MAX, settings.Nmax);
+                        break;
+                    case Dut_Settings.SettingsFields.CNT1:
+                    case Dut_Settings.SettingsFields.CNT2:
+                        Send(DutData.CommandsCode.SET_CNT_EMUL, settings.CNT1, settings.CNT2);
+                        break;
+                    case Dut_Settings.SettingsFields.Protocol:
+                        Send(DutData.CommandsCode.SET_PROTOCOL, settings.AutoMode);
+                        break;
+                    case Dut_Settings.SettingsFields.RepTime:
+                        Send(DutData.CommandsCode.SET_REP_INTERVAL, settings.AutoTime);
+                        break;
+                    case Dut_Settings.SettingsFields.BR:
+                        Send(DutData.CommandsCode.SET_RATE, settings.СкоростьПередачи);
+                        break;
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(this, ex.Message);
+                ReadSettings();
+            }
+        }
+
+        private void MainForm_FormClosed(object sender, FormClosedEventArgs e)
+        {
+            dut.CloseDevice();
+        }
+
         private void Language_SelectedIndexChanged(object sender, EventArgs e)
         {
             WinFormStrings.Culture = new CultureInfo(cbLanguage.SelectedIndex == 0 ? "ru" : "en");
@@ -89,6 +178,64 @@ namespace LS_Configurator
             {
                 MessageBox.Show(this, ex.Message);
             }
+            // The loaded values went to the sensor through the change events.
+            if (dut.IsPortOpen)
+                ReadSettings();
+        }
+
+        /// <summary>
+        /// Fills the table from GET_SETTINGS and GET_EXTRA; edits go to the sensor only once the
+        /// table is full. An error shows its message and leaves the program disconnected.
+        /// </summary>
+        private void ReadSettings()
+        {
+            byte[] data;
+            settings.RiseItemChanged = false;
+            try
+            {
+                dut.SendReuest(DutData.CommandsCode.GET_SETTINGS);
+                dut.GetDataFromData(out data);
+                settings.Version = data[0] + "." + data[1];
+                settings.SN = BitConverter.ToUInt32(data, 2).ToString();
+                settings.Address = data[6];
+                settings.Filter = data[7];
+                settings.AutoMode = data[8];
+                settings.AutoTime = data[9];
+                settings.СкоростьПередачи = data[10];
+                settings.Nmin = BitConverter.ToUInt16(data, 11);
+                settings.Nmax = BitConverter.ToUInt16(data, 13);
+                settings.CNT1 = BitConverter.ToUInt32(data, 15);
+                settings.CNT2 = BitConverter.ToUInt32(data, 19);
+                dut.SendReuest(DutData.CommandsCode.GET_EXTRA);
+                dut.GetDataFromData(out data);
+                settings.SimpleTar = data[0] != 0;
+                settings.RiseItemChanged = true;
+            }
+            catch (Exception ex)
+            {
+                Disconnect();
+                MessageBox.Show(this, ex.Message);
+            }
+            UpdateButtons();
+        }
+
+        /// <summary>
+        /// Sends one command and reads its reply; throws when the sensor answers ERROR.
+        /// </summary>
+        private void Send(DutData.CommandsCode Code, params object[] Data)
+        {
+            byte[] reply;
+            dut.SendData(Code, Data);
+            dut.GetDataFromData(out reply);
+            if (reply[0] == (byte)DutData.ErrorCode.ERROR)
+                throw new Exception(WinFormStrings.ErrorMsgWrite);
+        }
+
+        private void Disconnect()
+        {
+            settings.RiseItemChanged = false;
+            dut.CloseDevice();
+            UpdateButtons();
         }
 
         private void UpdateButtons()
@@ -136,11 +283,13 @@ namespace LS_Configurator
             // 
             this.btnConnect.AutoSize = true;
             this.btnConnect.Name = "btnConnect";
+            this.btnConnect.Click += new System.EventHandler(this.Connect_Click);
             // 
             // btnClear
             // 
             this.btnClear.AutoSize = true;
             this.btnClear.Name = "btnClear";
+            this.btnClear.Click += new System.EventHandler(this.Clear_Click);
             // 
             // btnSave
             // 
@@ -166,6 +315,7 @@ namespace LS_Configurator
             // 
             this.settings.Dock = System.Windows.Forms.DockStyle.Fill;
             this.settings.Name = "settings";
+            this.settings.SettingsFieldChange += new System.Windows.Forms.PropertyValueChangedEventHandler(this.Settings_SettingsFieldChange);
             // 
             // MainForm
             // 
@@ -175,6 +325,7 @@ namespace LS_Configurator
             this.Controls.Add(this.buttons);
             this.Name = "MainForm";
             this.Text = "LS_Configurator";
+            this.FormClosed += new System.Windows.Forms.FormClosedEventHandler(this.MainForm_FormClosed);
             this.buttons.ResumeLayout(false);
             this.buttons.PerformLayout();
             this.ResumeLayout(false);

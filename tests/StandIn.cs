@@ -23,6 +23,21 @@ namespace LS_Configurator.Tests
             process.StandardOutput.ReadLine();
         }
 
+        /// <summary>
+        /// Sends one command through the program's DutData on its own connection and returns the
+        /// reply's payload.
+        /// </summary>
+        public byte[] Ask(DutData.CommandsCode Code, params object[] Data)
+        {
+            DutData dut = new DutData();
+            byte[] reply;
+            dut.OpenDevice(19200, "Silicon Labs CP210x USB to UART Bridge");
+            dut.SendData(Code, Data);
+            dut.GetDataFromData(out reply);
+            dut.CloseDevice();
+            return reply;
+        }
+
         public void Dispose()
         {
             process.StandardInput.Close();
