@@ -74,14 +74,19 @@ namespace LS_Configurator
 
         /// <summary>
         /// Runs on the SerialPort worker thread, so the callback must marshal to the UI itself;
-        /// with no callback it detaches itself.
+        /// with no callback it detaches itself. A reply that times out, is short or fails its CRC
+        /// is dropped, as an exception here would end the process.
         /// </summary>
         private void ComPort_DataReceived(object sender, SerialDataReceivedEventArgs e)
         {
             if (OnNewDataReceive != null)
             {
                 byte[] buffer;
-                this.WaitForData(out buffer);
+                try
+                {
+                    this.WaitForData(out buffer);
+                }
+                catch { return; }
                 OnNewDataReceive(buffer);
             }
             else
@@ -95,7 +100,11 @@ namespace LS_Configurator
             if (OnNewDataReceive != null)
             {
                 byte[] buffer;
-                this.WaitForDataCRC(out buffer);
+                try
+                {
+                    this.WaitForDataCRC(out buffer);
+                }
+                catch { return; }
                 OnNewDataReceive(buffer);
             }
             else

@@ -46,10 +46,14 @@ namespace LS_Configurator
             // Rebinding raises DataBindingComplete again, which rebuilds the check box and combo
             // cells from the updated lists.
             DataSettings.ResetBindings();
-            // The AutoMode setter uses Table, which does not exist yet when the constructor calls
-            // this method; writing the saved index back swaps the old-language text for the new.
+            // The AutoMode and SimpleTar setters use Table, which does not exist yet when the
+            // constructor calls this method; writing the saved index back swaps the old-language
+            // text for the new, and both hide again the rows that rebinding showed.
             if (Table != null)
+            {
                 AutoMode = _m;
+                SimpleTar = SimpleTar;
+            }
             SetLab.Text = WinFormStrings.SettingsTableTitle;
             this.Update();
         }
@@ -208,6 +212,9 @@ namespace LS_Configurator
             if (e.Control.GetType() == typeof(DataGridViewTextBoxEditingControl))
             {
                 TextBox tb = (TextBox)e.Control;
+                // The grid reuses its editing control, so the handler is taken off before it is
+                // added again.
+                tb.KeyPress -= tb_NumericKeyPress;
                 tb.KeyPress += tb_NumericKeyPress;
             }
             else
