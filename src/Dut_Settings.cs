@@ -62,7 +62,7 @@ namespace LS_Configurator
 
         /// <summary>
         /// Rows must stay in SettingsFields order: change events report (int)Id as the list index,
-        /// and AutoMode and SimpleTar hide grid rows by fixed position (5 to 8 and 10).
+        /// and AutoMode and SimpleTar hide grid rows by that position.
         /// </summary>
         BindingListSearchByName DataSettings = new BindingListSearchByName()
             {
@@ -295,16 +295,16 @@ namespace LS_Configurator
                 if (value >= _РежимыАвтовыдачи.Count)
                     value = 0;
                 DataSettings[SettingsFields.Protocol].Value = _РежимыАвтовыдачи[value];
-                // The value is stored first so the getter below sees the new mode; row 10 is
-                // RepTime, shown only for modes other than 0, and rows exist only after binding.
+                // The value is stored first so the getter below sees the new mode; the RepTime
+                // row is shown only for modes other than 0, and rows exist only after binding.
                 if (Table.Rows.Count > 0)
                     if (AutoMode == 0)
                     {
-                        Table.Rows[10].Visible = false;
+                        Table.Rows[(int)SettingsFields.RepTime].Visible = false;
                     }
                     else
                     {
-                        Table.Rows[10].Visible = true;
+                        Table.Rows[(int)SettingsFields.RepTime].Visible = true;
                     }
             }
             // Throws OverflowException when the stored text is not in the list (IndexOf gives -1),
@@ -369,19 +369,18 @@ namespace LS_Configurator
                 if (Table.Rows.Count > 0)
                     if (Convert.ToBoolean(DataSettings[SettingsFields.Extra].Value))
                     {
-                        // Rows 5 to 8 are Min, Max, CNT1 and CNT2, hidden while the check box is
-                        // set.
-                        Table.Rows[7].Visible = false;
-                        Table.Rows[8].Visible = false;
-                        Table.Rows[6].Visible = false;
-                        Table.Rows[5].Visible = false;
+                        // The Min, Max, CNT1 and CNT2 rows are hidden while the check box is set.
+                        Table.Rows[(int)SettingsFields.CNT1].Visible = false;
+                        Table.Rows[(int)SettingsFields.CNT2].Visible = false;
+                        Table.Rows[(int)SettingsFields.Max].Visible = false;
+                        Table.Rows[(int)SettingsFields.Min].Visible = false;
                     }
                     else
                     {
-                        Table.Rows[7].Visible = true;
-                        Table.Rows[8].Visible = true;
-                        Table.Rows[6].Visible = true;
-                        Table.Rows[5].Visible = true;
+                        Table.Rows[(int)SettingsFields.CNT1].Visible = true;
+                        Table.Rows[(int)SettingsFields.CNT2].Visible = true;
+                        Table.Rows[(int)SettingsFields.Max].Visible = true;
+                        Table.Rows[(int)SettingsFields.Min].Visible = true;
                     }
             }
             get { return Convert.ToBoolean(DataSettings[SettingsFields.Extra].Value); }
