@@ -316,8 +316,6 @@ namespace LS_Configurator
         /// </summary>
         public void OpenDevice(int BoudRate, params String[] Name)
         {
-            string portName = string.Empty;
-
             AdapterSearcher adapterSearcher = new AdapterSearcher();
 
             string[] portNames = adapterSearcher.ComPortNameFromFriendlyNamePrefix(Name);
